@@ -132,6 +132,8 @@ public class GameController : MonoSingleton<GameController>
     {
         this.screen.OnFadeOut(0f);
         StopAllCoroutines();
+        // Stopping the coroutines ended any pending DelayStart, so no start is pending any more.
+        this.isStarting = false;
         InstantiateMobile();
         this.creditShot.StopLoop(0f);
         this.currentChapter.Value.ChapterShot.StopLoop(0f);
@@ -553,6 +555,8 @@ public class GameController : MonoSingleton<GameController>
                 coefficients[coefficientIndex + 1] *= color.g * k * ambience;
                 coefficients[coefficientIndex + 2] *= color.b * k * ambience;
             }
+
+            LightmapSettings.lightProbes.coefficients = coefficients;
 
             // The room tint is half of the blended light colour.
             room.renderer.material.SetColor("_Tint", color * 0.5f);

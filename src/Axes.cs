@@ -1,0 +1,7 @@
+public enum Axes
+{
+    X,
+    Y,
+    Z,
+    None
+}

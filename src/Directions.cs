@@ -1,0 +1,5 @@
+public enum Directions
+{
+    Forward,
+    Backward
+}

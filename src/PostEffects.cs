@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PostEffects : MonoBehaviour
+{
+    public float aberration = 3f;
+    public float vignetting = 1f;
+}

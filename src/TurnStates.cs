@@ -1,0 +1,5 @@
+public enum TurnStates
+{
+    Unused,
+    Used
+}

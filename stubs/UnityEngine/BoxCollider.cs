@@ -1,0 +1,11 @@
+// Part of the stand-in for the Unity engine: a box collider.
+namespace UnityEngine;
+
+public class BoxCollider : Collider
+{
+    public Vector3 center = Vector3.zero;
+    public Vector3 size = Vector3.one;
+
+    internal override Vector3 Center => center;
+    internal override Vector3 Size => size;
+}
