@@ -53,8 +53,8 @@ public static class Scene
         second.isRandom = false;
         second.turnCount = 3;
         second.showReset = true;
-        // The top layer, the bottom layer, then the left layer as the pieces stand after the first two.
-        second.initialRotationState = new[] { Turn(Axes.Y, 2, 3, 6, 7), Turn(Axes.Y, 0, 1, 4, 5), Turn(Axes.X, 0, 1, 2, 3) };
+        // The top layer, then the left layer and the front layer with the pieces that stand in them by then.
+        second.initialRotationState = new[] { Turn(Axes.Y, 2, 3, 6, 7), Turn(Axes.X, 0, 2, 3, 4), Turn(Axes.Z, 0, 1, 4, 7) };
 
         var rig = Node("CameraRig", null, new Vector3(0, 0, -12));
         var main = Node("Main Camera", rig.transform);
