@@ -20,7 +20,7 @@ public struct Bounds
         for (var i = 0; i < 3; i++)
         {
             low[i] = Mathf.Min(low[i], other.min[i]);
-            high[i] = Mathf.Max(high[i], other.max[i]);
+            high[i] = System.Math.Max(high[i], other.max[i]);
         }
         center = (low + high) * 0.5f;
         size = high - low;

@@ -18,13 +18,9 @@ public static class Mathf
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
     public static float Abs(float f) => Math.Abs(f);
     public static float Min(float a, float b) => Math.Min(a, b);
-    public static float Max(float a, float b) => Math.Max(a, b);
     public static float Round(float f) => MathF.Round(f);
     public static int FloorToInt(float f) => (int)MathF.Floor(f);
-    public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
     public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
-    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
 
     public static float DeltaAngle(float current, float target)
     {

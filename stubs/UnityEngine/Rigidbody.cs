@@ -7,7 +7,7 @@ public class Rigidbody : Component
 
     private void FixedUpdate()
     {
-        velocity += Vector3.down * 9.81f * Time.deltaTime;
+        velocity.y -= 9.81f * Time.deltaTime;
         transform.position += velocity * Time.deltaTime;
     }
 }

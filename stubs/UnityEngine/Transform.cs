@@ -42,8 +42,6 @@ public class Transform : Component
 
     public int childCount => children.Count;
 
-    public Transform GetChild(int index) => children[index];
-
     private Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
 
     public Vector3 position
@@ -63,8 +61,6 @@ public class Transform : Component
         get => localRotation.eulerAngles;
         set => localRotation = Quaternion.Euler(value);
     }
-
-    public Vector3 eulerAngles => rotation.eulerAngles;
 
     public Vector3 up => rotation * Vector3.up;
     public Vector3 right => rotation * Vector3.right;
