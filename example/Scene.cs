@@ -76,6 +76,7 @@ public static class Scene
         screen.fade.material = new Material { color = Color.clear };
         screen.title = Node("Title", screens.transform).AddComponent<TextMesh>();
         screen.reset = Node("Reset", screens.transform);
+        screen.reset.SetActive(false);
         screens.SetActive(true);
 
         var room = Node("Room", null, new Vector3(0, 0, 10));

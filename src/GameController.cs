@@ -401,6 +401,7 @@ public class GameController : MonoSingleton<GameController>
 
                 AudioController.Play(chapter.name);
                 chapter.ChapterShot.Loop(1f, 4f);
+                chapter.OnChapterEnd -= OnChapterEnd;
                 chapter.Reload(1f, true, true, false);
             }
         }

@@ -8,7 +8,7 @@ public abstract class WidgetBehaviour : MonoBehaviour
 {
     protected void Show(float x)
     {
-        transform.localPosition = new Vector3(x, -1.6f, -1f);
+        transform.localPosition = new Vector3(x, -2.8f, -1f);
         transform.localScale = Vector3.one * .3f;
         TouchController.Instance.OnBegan += TouchBegan;
     }

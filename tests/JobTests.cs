@@ -89,6 +89,8 @@ public class JobTests : GameTest
             expected[index] = Quaternion.Inverse(last.targetRotation) * expected[index];
         }
         Drag(OnScreen(level), right, 11);
+        Tap(OnScreen(level.GetComponentInChildren<FractionBehaviour>()));
+        Drag(OnScreen(level), right, 11);
         Tap(OnScreen(level.GetComponentInChildren<HintBehaviour>()));
         Run(2f);
         Assert.True(Same(expected, Rotations(level)));
@@ -135,6 +137,8 @@ public class JobTests : GameTest
         Run(4f);
         Assert.True(Screens.canTransition);
         Assert.Equal(new Vector3(0, 0, -12), Rig.position);
+        Solve(Level("Level2"));
+        Assert.Single(output.ToString().Split('\n'), l => l.Contains("GA Chapter:Completed:Chapter1"));
     }
 
     [Fact]
