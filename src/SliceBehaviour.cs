@@ -394,7 +394,11 @@ public class SliceBehaviour : MonoBehaviour {
 		Ray touchRayEnd = Camera.main.ScreenPointToRay(resampledTouch.position);
 
         touchedPiece.boxCollider.Raycast(touchRayStart, out hitStart, Mathf.Infinity);
-        touchedPiece.boxCollider.Raycast(touchRayEnd, out hitEnd, Mathf.Infinity);
+        // An end ray that misses the touched piece is taken where it meets the plane of the touched face.
+        if (!touchedPiece.boxCollider.Raycast(touchRayEnd, out hitEnd, Mathf.Infinity)) {
+            hitEnd = hitStart;
+            hitEnd.point = touchRayEnd.origin + touchRayEnd.direction * (Vector3.Dot(hitStart.point - touchRayEnd.origin, hitStart.normal) / Vector3.Dot(touchRayEnd.direction, hitStart.normal));
+        }
     }
 
     private Vector3 GetMoveDirection(RaycastHit hitStart, RaycastHit hitEnd) {
@@ -571,7 +575,7 @@ public class SliceBehaviour : MonoBehaviour {
             piece.transform.localRotation = Quaternion.Euler(angles);
         }
 
-        transform.localRotation = new Quaternion();
+        transform.localRotation = Quaternion.identity;
         enabledSlice = false;
 
         if (checkSolved) {

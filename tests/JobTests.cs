@@ -48,6 +48,11 @@ public class JobTests : GameTest
         Assert.All(Rotations(level), r => Assert.True(OnSteps(r)));
         Assert.Equal("1/3", Fraction(level));
         Assert.Equal(new[] { TurnStates.Used, TurnStates.Unused, TurnStates.Unused }, level.GetComponentsInChildren<TurnBehaviour>().Select(t => t.state));
+        // A quick first move onto the piece below leaves the touched piece, yet the column turns about X.
+        var turned = Rotations(level);
+        Drag(OnScreen(level), new Vector2(0, -40), 5);
+        Assert.Equal("2/3", Fraction(level));
+        Assert.All(Rotations(level).Zip(turned, (after, before) => after * Quaternion.Inverse(before)), r => Assert.True(Mathf.Abs(r.y) + Mathf.Abs(r.z) < 0.01f));
     }
 
     [Fact]
