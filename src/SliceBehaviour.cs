@@ -131,7 +131,7 @@ public class SliceBehaviour : MonoBehaviour {
 
         // Groups the hits by face axis and direction and keeps the first hit of the largest group,
         // so the sample set's majority face wins over a stray edge hit.
-        RaycastHit sampledHit = hits.GroupBy(h => new bt<Axes, Directions>(h.normal.GetAxis(), h.normal.GetDirection())).OrderByDescending(g => g.Count()).Select(g => g.First()).First();
+        RaycastHit sampledHit = hits.GroupBy(h => new Tuple<Axes, Directions>(h.normal.GetAxis(), h.normal.GetDirection())).OrderByDescending(g => g.Count()).Select(g => g.First()).First();
 
 		EmulatedTouch resampledTouch = new EmulatedTouch(touch.fingerId, (Vector2)camera.WorldToScreenPoint(sampledHit.point), 
                                                          touch.deltaPosition, touch.deltaTime, touch.tapCount, touch.phase);

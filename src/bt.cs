@@ -1,1 +1,0 @@
-public record bt<T1, T2>(T1 first, T2 second);
