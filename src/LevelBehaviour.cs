@@ -352,8 +352,8 @@ public class LevelBehaviour : MonoBehaviour
 		var initialRotation = Vector3.zero;
 		initialRotation[axisValue] = angleToRotate;
 
-		var cube = Quaternion.Euler(initialRotation);
-		return new RotationState(slice, Quaternion.identity, cube, axis);
+		var targetRotation = Quaternion.Euler(initialRotation);
+		return new RotationState(slice, Quaternion.identity, targetRotation, axis);
 	}
 	
 	public RotationState[] BuildInitialRotationState()
@@ -549,7 +549,7 @@ public class LevelBehaviour : MonoBehaviour
 		StartCoroutine("FadeOutLight", new [] { duration, (float)rotationHistory.Count - 1, 1f });
 	}
 
-	public void OnSliceRotationApplied(SliceBehaviour foo)
+	public void OnSliceRotationApplied(SliceBehaviour sliceBehaviour)
 	{
 		if (!isStandardMode) {
 			return;

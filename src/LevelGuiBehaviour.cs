@@ -35,17 +35,17 @@ public class LevelGuiBehaviour : MonoBehaviour
     {
         // Maps slot index to an offset centred on zero: with lineLength 2, index 0 gives -1 and
         // index 1 gives 1.
-        float concert = (index * 2) + 1 - lineLength;
+        float offset = (index * 2) + 1 - lineLength;
 
         // Wide screens (aspect above 1.35) stack the buttons vertically at the right edge;
         // narrower ones lay them out horizontally near the bottom.
         if (Utils.ScreenWidth / Utils.ScreenHeight > 1.35f)
         {
-            return new Vector3(Utils.ScreenTopRight.x - Utils.ScreenWidth * 0.05f, Utils.ScreenTopRight.y - Utils.ScreenHeight * 0.5f + concert * 1.25f + 0.5f, Utils.ScreenTopRight.z - 0.2f);
+            return new Vector3(Utils.ScreenTopRight.x - Utils.ScreenWidth * 0.05f, Utils.ScreenTopRight.y - Utils.ScreenHeight * 0.5f + offset * 1.25f + 0.5f, Utils.ScreenTopRight.z - 0.2f);
         }
         else
         {
-            return new Vector3(Utils.ScreenTopRight.x - Utils.ScreenWidth * 0.5f + concert * 1.5f, Utils.ScreenTopRight.y - Utils.ScreenHeight * 0.925f, Utils.ScreenTopRight.z - 0.2f);
+            return new Vector3(Utils.ScreenTopRight.x - Utils.ScreenWidth * 0.5f + offset * 1.5f, Utils.ScreenTopRight.y - Utils.ScreenHeight * 0.925f, Utils.ScreenTopRight.z - 0.2f);
         }
     }
 

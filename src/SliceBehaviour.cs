@@ -607,9 +607,9 @@ public class SliceBehaviour : MonoBehaviour {
     }
 
     private void UpdateSlice(List<int> slice, PieceBehaviour piece, Vector3 direction) {
-        Vector3 density = piece.transform.TransformPoint(piece.slicePoint);
-        Ray rayA = new Ray(density, direction);
-        Ray rayB = new Ray(density, -1f * direction);
+        Vector3 origin = piece.transform.TransformPoint(piece.slicePoint);
+        Ray rayA = new Ray(origin, direction);
+        Ray rayB = new Ray(origin, -1f * direction);
 
         Debug.DrawRay(rayA.origin, rayA.direction, Color.yellow, 2f);
         Debug.DrawRay(rayB.origin, rayB.direction, Color.white, 2f);
