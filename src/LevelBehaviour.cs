@@ -285,7 +285,7 @@ public class LevelBehaviour : MonoBehaviour
 		
 		setBehaviour.Disable();
 		// History count is passed for the 0 flag case, which ignores it and fades to the minimum.
-		StartCoroutine("FadeOutLight", new [] { 5f, (float)rotationHistory.Count, 0f });
+		StartCoroutine("FadeOutLight", new [] { 5f, rotationHistory.Count, 0f });
 	}
 
 	public void OnDrawGizmosSelected()
@@ -546,7 +546,7 @@ public class LevelBehaviour : MonoBehaviour
 		setBehaviour.UndoRotation(rotationUndoDuration);
 
 		StopCoroutine("FadeInLight");
-		StartCoroutine("FadeOutLight", new [] { duration, (float)rotationHistory.Count - 1, 1f });
+		StartCoroutine("FadeOutLight", new [] { duration, rotationHistory.Count - 1, 1f });
 	}
 
 	public void OnSliceRotationApplied(SliceBehaviour sliceBehaviour)
@@ -589,7 +589,7 @@ public class LevelBehaviour : MonoBehaviour
 			sliceBehaviour.touchScale = sliceBehaviour.maximumTouchScale;
 
 			StopCoroutine("FadeOutLight");
-			StartCoroutine("FadeInLight", new [] { 1f, (float)rotationHistory.Count + 1 });
+			StartCoroutine("FadeInLight", new [] { 1f, rotationHistory.Count + 1 });
 		}
 	}
 
@@ -601,7 +601,7 @@ public class LevelBehaviour : MonoBehaviour
 
 		if (rotationHistory.Count < turnBehaviours.Length) {
 			StopCoroutine("FadeInLight");
-			StartCoroutine("FadeOutLight", new [] { .25f, (float)rotationHistory.Count, 1f });
+			StartCoroutine("FadeOutLight", new [] { .25f, rotationHistory.Count, 1f });
 		} else {
 			baseVignetting = maxVignetting * .2f;
 			baseAberration = maxAberration * .2f;
@@ -659,21 +659,21 @@ public class LevelBehaviour : MonoBehaviour
 
 		GA.SettingsGA.SetCustomArea(finalLevelName);
 		if (isStandardMode) {
-			GA.API.Design.NewEvent("Level:Hints:" + finalLevelName, (float)hintHitCount);
-			GA.API.Design.NewEvent("Level:Undos:" + finalLevelName, (float)undoCounter);
+			GA.API.Design.NewEvent("Level:Hints:" + finalLevelName, hintHitCount);
+			GA.API.Design.NewEvent("Level:Undos:" + finalLevelName, undoCounter);
 
 			// Times are seconds since level start of the last hint or undo; zero when none
 			// happened.
 			GA.API.Design.NewEvent("Level:HintTime:" + finalLevelName, levelHintTime > 0 ? levelHintTime - levelStartTime : 0);
 			GA.API.Design.NewEvent("Level:UndoTime:" + finalLevelName, levelTurnTime > 0 ? levelTurnTime - levelStartTime : 0);
 			
-			GA.API.Design.NewEvent("Level:Rotations:" + finalLevelName, (float)rotationHistory.Count);
+			GA.API.Design.NewEvent("Level:Rotations:" + finalLevelName, rotationHistory.Count);
 			GA.API.Design.NewEvent("Level:Time:" + finalLevelName, timeSpentOnLevel);
 			GA.API.Design.NewEvent("Level:Completed:" + finalLevelName);
 		} else {
 			// Outside standard mode history is not kept, so rotations come from the separate
 			// analytics counter, which undo also decrements.
-			GA.API.Design.NewEvent("Level:Zen:Rotations:" + finalLevelName, (float)analyticsTurnCount);
+			GA.API.Design.NewEvent("Level:Zen:Rotations:" + finalLevelName, analyticsTurnCount);
 			GA.API.Design.NewEvent("Level:Zen:Time:" + finalLevelName, timeSpentOnLevel);
 			GA.API.Design.NewEvent("Level:Zen:Completed:" + finalLevelName);
 		}

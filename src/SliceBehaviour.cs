@@ -133,7 +133,7 @@ public class SliceBehaviour : MonoBehaviour {
         // so the sample set's majority face wins over a stray edge hit.
         RaycastHit sampledHit = hits.GroupBy(h => new Tuple<Axes, Directions>(h.normal.GetAxis(), h.normal.GetDirection())).OrderByDescending(g => g.Count()).Select(g => g.First()).First();
 
-		EmulatedTouch resampledTouch = new EmulatedTouch(touch.fingerId, (Vector2)camera.WorldToScreenPoint(sampledHit.point), 
+		EmulatedTouch resampledTouch = new EmulatedTouch(touch.fingerId, camera.WorldToScreenPoint(sampledHit.point), 
                                                          touch.deltaPosition, touch.deltaTime, touch.tapCount, touch.phase);
 		return resampledTouch;
 	}
