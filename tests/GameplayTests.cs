@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class JobTests : GameTest
+public class GameplayTests : GameTest
 {
     private static readonly Vector2 right = new Vector2(20, 0), left = new Vector2(-20, 0);
 
